@@ -21,7 +21,7 @@ public class ChatEntry
     {
     }
 
-    public ChatEntry(string message, User user, int room, bool modOnly = false)
+    public ChatEntry(string message, User user, int room = 0, bool modOnly = false)
     {
         this.message = message;
         this.user = user;

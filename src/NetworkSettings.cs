@@ -1,5 +1,7 @@
 using UnityEngine;
 
+public enum NetworkContext { WhiteLabel, Prod, Demo }
+
 public class NetworkSettings : MonoBehaviour
 {
     [Header("Settings")]

@@ -3,7 +3,6 @@ using Mirror;
 using UnityEngine.UI;
 using TMPro;
 using Firebase;
-using ChatGPT3;
 using OpenAI.GPT3.ObjectModels;
 using OpenAI.GPT3.Interfaces;
 using OpenAI.GPT3.ObjectModels.RequestModels;

@@ -1,6 +1,8 @@
 using UnityEngine;
 using Mirror;
 
+public enum UserType { Standard, Moderator, System }
+
 [System.Serializable]
 public class User
 {
