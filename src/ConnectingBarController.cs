@@ -168,6 +168,7 @@ public class ConnectingBarController : MonoBehaviour
 
     void Reconnect()
     {
+        NetworkManager.singleton.StartClient();
     }
 
     void UpdateStatusText()

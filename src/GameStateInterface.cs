@@ -190,7 +190,9 @@ public class GameStateInterface : NetworkBehaviour
     public void DisconnectUser(int connectionID)
     {
 
+        User u = userLookup[connectionID];
         userLookup.Remove(connectionID);
+        RpcOnUserDisconnect(u);
 
     }
 
@@ -216,6 +218,7 @@ public class GameStateInterface : NetworkBehaviour
 
         //Tell the client to update it's view
         NetworkServer.connections[connectionID].identity.GetComponent<Player>().RpcUpdateView();
+        RpcOnUserConnect(u);
 
     }
 
