@@ -161,6 +161,11 @@ public class NewNetworkManager : NetworkManager {
     }
 
     void RegisterHandlers() {
+        NetworkServer.RegisterHandler<Messager.UserLoginMessage>((conn, msg) => gameState.SetUser(conn.connectionId, msg.user));
+        NetworkServer.RegisterHandler<Messager.ChatEntryMessage>((conn, msg) => {
+            msg.chatEntry.user = msg.user;
+            gameState.AddChatEntry(msg.chatEntry);
+        });
         Debug.Log("Registered Message Handlers on Server");
     }
 }

@@ -184,4 +184,25 @@ public class ChatTests
         Assert.True(State.secondsLeft > 80);
         Assert.Empty(State.chatLog);
     }
+
+    [Fact]
+    public void LoginMessageSetsTheSendingConnectionsUser()
+    {
+        Scene();
+        HyperChatController.instance.localPlayer.LoginUser(new User("Carol", Color.red, UserType.Standard));
+        Frames(2);
+        Assert.Equal("Carol", State.userLookup[0].username);
+        Assert.Contains("MEMBERS (2)", Screen);
+        Assert.Contains("\nCarol [image #3399FF]\n", Screen);
+    }
+
+    [Fact]
+    public void ChatEntryMessageAddsTheEntryUnderTheGivenUser()
+    {
+        Login();
+        var messager = HyperChatController.instance.localPlayer.GetComponent<Messager>();
+        messager.SendUserLogin(new User("Zed", Color.red, UserType.Standard), new ChatEntry("from afar", State.userLookup[0]));
+        Frames(2);
+        Assert.Equal(new[] { "<b>Zed:</b> from afar" }, Rows);
+    }
 }
