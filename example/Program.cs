@@ -45,9 +45,16 @@ public static class Program
             }
             Engine.Frame();
             frames++;
-            if (frames == printAt || (clock.Elapsed.TotalSeconds - lastCheck >= 1 && Chat() != shownChat))
+            if (clock.Elapsed.TotalSeconds - lastCheck >= 1)
             {
                 lastCheck = clock.Elapsed.TotalSeconds;
+                if (Chat() != shownChat)
+                {
+                    printAt = frames;
+                }
+            }
+            if (frames == printAt)
+            {
                 shownChat = Chat();
                 Console.WriteLine("----");
                 Console.Write(Engine.Screen());
