@@ -39,6 +39,7 @@ public class UserListController : MonoBehaviour
 
         usernames = userList.Select(o => o.username + (o.userType == UserType.Standard ? "" : " (mod)")).ToList();
         usernames.RemoveAll(o => o == "");
+        userList = userList.Where(o => !string.IsNullOrEmpty(o.username) || o.userType != UserType.Standard).ToList();
 
         UpdateNumObjects();
 

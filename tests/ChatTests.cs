@@ -70,7 +70,11 @@ public class ChatTests
     [Fact]
     public void MembersListTheRoomsUsersWithTheLocalRowInItsColour()
     {
-        Login();
+        // A client that came first and is still on its title screen has no name: its row is left out.
+        Scenes.Build("hyperchat");
+        NetworkServer.ConnectClient();
+        Frames(310);
+        Line("Alice");
         Join("Bob");
         Frames(2);
         Assert.Contains("MEMBERS (3)\nGlobal Observer (mod) [image #FFFFFF]\nAlice (mod) [image #3399FF]\nBob [image #FFFFFF]\n", Screen);
