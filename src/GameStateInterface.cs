@@ -467,7 +467,7 @@ public class GameStateInterface : NetworkBehaviour
             //Add room observer user
             User roomObserver = new User($"Room Observer {i}", Color.yellow, UserType.System);
             roomObserver.room = i;
-            userLookup.Add(-1000 - i, roomObserver);
+            userLookup[-1000 - i] = roomObserver;
 
         }
 

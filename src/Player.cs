@@ -62,7 +62,7 @@ public class Player : NetworkBehaviour
         Debug.Log("After 2");
     }
 
-    [Command(requiresAuthority=false)]
+    [Command]
     public void CmdSetUserRoom(int room)
     {
         Debug.Log(string.Format("Cmd Set User Room: {0}, {1}", room, this.user.username));
@@ -204,6 +204,12 @@ public class Player : NetworkBehaviour
         }
     }
 
+    // The server's own record of the calling connection's user decides, not the client.
+    bool IsModerator()
+    {
+        return GameStateInterface.instance.userLookup[this.connectionToClient.connectionId].userType == UserType.Moderator;
+    }
+
     [Command]
     public void CmdSetTyping(bool isTyping)
     {
@@ -213,12 +219,14 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdRooms()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.ListRooms();
     }
 
     [Command]
     void CmdBreakout(string s)
     {
+        if (!IsModerator()) return;
         try
         {
             string[] sArr = s.Split(' ');
@@ -242,6 +250,7 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdEndBreakout()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.EndBreakout();
         GameStateInterface.instance.ListRooms();
         
@@ -250,6 +259,7 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdJoin(string s)
     {
+        if (!IsModerator()) return;
         try
         {
  
@@ -276,6 +286,7 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdChatAll(string s)
     {
+        if (!IsModerator()) return;
         try
         {
     
@@ -302,12 +313,14 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdSummarizeTest()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.SummarizeTest();
     }
 
     [Command]
     void CmdSummarize(string s)
     {
+        if (!IsModerator()) return;
         try
         {
             string[] sArr = s.Split(' ');
@@ -329,18 +342,21 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdPropagate()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.Propagate();
     }
 
     [Command]
     void CmdNewRound()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.IncrementRound();
     }
 
     [Command]
     void CmdNewTopic()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.IncrementTopic();
     }
 
@@ -348,18 +364,21 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdNewSession()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.ResetServer();
     }
 
     [Command]
     void CmdClearChat()
     {
+        if (!IsModerator()) return;
         GameStateInterface.instance.ClearClientHistory();
     }
 
     [Command]
     void CmdMoveUser(string s) 
     {
+        if (!IsModerator()) return;
         try
         {
             string[] sArr = s.Split(' ');
@@ -382,6 +401,7 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdSetQuestion(string s)
     {
+        if (!IsModerator()) return;
         string q = s.Substring(s.IndexOf(' '));
         GameStateInterface.instance.SetQuestionTitle(q);
         Debug.Log("Set Question Title: " + q);
@@ -390,6 +410,7 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdSetTimer(string s)
     {
+        if (!IsModerator()) return;
         try
         {
             string[] sArr = s.Split(' ');
@@ -411,6 +432,7 @@ public class Player : NetworkBehaviour
 
     [Command]
     void CmdLoadIFrame(string s){
+        if (!IsModerator()) return;
         
         string title = s.Substring(s.IndexOf(' ')).Trim();
         GameStateInterface.instance.LoadIFrame(title);

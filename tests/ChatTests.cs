@@ -140,6 +140,9 @@ public class ChatTests
         Assert.Equal(0, State.userLookup[0].room);
         Assert.Equal(2, State.userLookup[-1002].room);
         Assert.StartsWith("<b>System:</b> ROOMS LIST:\n -> Room 0 | 2 users", Rows[0]);
+        Line("/breakout 3");
+        Assert.Equal(new[] { 0, 1, 2, 3 }, State.rooms);
+        Assert.Equal(3, State.userLookup[-1003].room);
         Line("/join 1");
         Assert.Contains("ThinkTank 1", Screen);
         Assert.Contains("<b>System:</b> Welcome to Chat Room 1", Rows);
@@ -152,7 +155,8 @@ public class ChatTests
     public void ModCommandsChangeTheSharedStateForEveryClient()
     {
         Login();
-        Join("Bob");
+        Join("Bob").HandleModCommand("/newround");
+        Assert.Equal(0, State.round);
         Line("/breakout 2");
         Line("/move Bob 3");
         Assert.Equal(3, State.userLookup[1].room);
