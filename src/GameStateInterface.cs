@@ -633,12 +633,7 @@ public class GameStateInterface : NetworkBehaviour
 
             int receiverRoom = (room % rooms.Max()) + 1;
 
-            tasks.Add(Task.Run(() =>
-            {
-
-                PropagateRoomSummary(room, receiverRoom);
-
-            }));
+            tasks.Add(PropagateRoomSummary(room, receiverRoom));
 
         }
 
@@ -649,7 +644,7 @@ public class GameStateInterface : NetworkBehaviour
 
     }
 
-    async void PropagateRoomSummary(int room, int receiverRoom)
+    async Task PropagateRoomSummary(int room, int receiverRoom)
     {
 
         string chat = GetChatRoomHistory(room, 50);
