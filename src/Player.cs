@@ -402,6 +402,11 @@ public class Player : NetworkBehaviour
     void CmdSetQuestion(string s)
     {
         if (!IsModerator()) return;
+        if (s.IndexOf(' ') < 0)
+        {
+            Debug.Log("No question given: " + s);
+            return;
+        }
         string q = s.Substring(s.IndexOf(' '));
         GameStateInterface.instance.SetQuestionTitle(q);
         Debug.Log("Set Question Title: " + q);
@@ -433,6 +438,11 @@ public class Player : NetworkBehaviour
     [Command]
     void CmdLoadIFrame(string s){
         if (!IsModerator()) return;
+        if (s.IndexOf(' ') < 0)
+        {
+            Debug.Log("No URL given: " + s);
+            return;
+        }
         
         string title = s.Substring(s.IndexOf(' ')).Trim();
         GameStateInterface.instance.LoadIFrame(title);
