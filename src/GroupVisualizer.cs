@@ -94,6 +94,7 @@ public class GroupVisualizer : MonoBehaviour {
             Destroy(a.rb.gameObject);
         }
         agents.Clear();
+        agentAnswers.Clear();
     }
 
     void CreateAgents() {
@@ -112,6 +113,7 @@ public class GroupVisualizer : MonoBehaviour {
         // First() throws if no agent has this user's ID.
         Agent temp = agents.Where(o => o.user.uniqueID == u.uniqueID).First();
         Destroy(temp.rb.gameObject);
+        agentAnswers.RemoveAt(agents.IndexOf(temp));
         agents.Remove(temp);
     }
 
