@@ -115,7 +115,7 @@ public class BoidsController : MonoBehaviour {
             agent.drag = settings.damping;
             // Atan2 measures the heading from +x, but the sprite's forward is its up (+y), hence
             // the -90. Velocity (0,1) gives 90 - 90 = 0, so no turn is needed at rotation 0.
-            float rotationDif = Mathf.Atan2(agent.velocity.y, agent.velocity.x) * Mathf.Rad2Deg - 90 - agent.rotation;
+            float rotationDif = Mathf.DeltaAngle(agent.rotation, Mathf.Atan2(agent.velocity.y, agent.velocity.x) * Mathf.Rad2Deg - 90);
             agent.rotation += Mathf.Clamp(rotationDif, -settings.maxRotation, settings.maxRotation);
 
             // add travel factor to force

@@ -82,6 +82,12 @@ public class SceneTests
             Assert.All(Bodies.Select((b, j) => b.rotation - before[j]), turn => Assert.InRange(turn, -5.001f, 5.001f));
         }
         Assert.All(Bodies.Select((b, j) => (b.position - start[j]).magnitude), moved => Assert.True(moved > 1));
+        // Heading 0 from 350 is a short turn up through 360, not the long way down.
+        var boid = Bodies[0];
+        boid.rotation = 350;
+        boid.velocity = new Vector2(0, 10000);
+        Frames();
+        Assert.Equal(355, boid.rotation, 0.01f);
     }
 
     [Fact]

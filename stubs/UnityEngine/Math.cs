@@ -105,6 +105,8 @@ namespace UnityEngine
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+        // The shortest turn from current to target, in degrees, -180..180.
+        public static float DeltaAngle(float current, float target) => ((target - current) % 360 + 540) % 360 - 180;
 
         static readonly int[] permutation = Shuffled();
 
