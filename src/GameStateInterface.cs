@@ -486,11 +486,11 @@ public class GameStateInterface : NetworkBehaviour
         foreach (int connection in connectedUsers)
         {
 
-            int randomIndex = roomIDCopy[UnityEngine.Random.Range(0, roomIDCopy.Count)];
+            int randomRoom = roomIDCopy[UnityEngine.Random.Range(0, roomIDCopy.Count)];
 
-            UpdateUserRoom(connection, randomIndex);
+            UpdateUserRoom(connection, randomRoom);
             NetworkServer.connections[connection].identity.GetComponent<Player>().RpcUpdateView();
-            roomIDCopy.Remove(randomIndex);
+            roomIDCopy.Remove(randomRoom);
 
             //Refresh the list to a round robin
             if (roomIDCopy.Count == 0)

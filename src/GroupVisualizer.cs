@@ -111,10 +111,10 @@ public class GroupVisualizer : MonoBehaviour {
 
     public void RemoveAgent(User u) {
         // First() throws if no agent has this user's ID.
-        Agent temp = agents.Where(o => o.user.uniqueID == u.uniqueID).First();
-        Destroy(temp.rb.gameObject);
-        agentAnswers.RemoveAt(agents.IndexOf(temp));
-        agents.Remove(temp);
+        Agent agent = agents.Where(o => o.user.uniqueID == u.uniqueID).First();
+        Destroy(agent.rb.gameObject);
+        agentAnswers.RemoveAt(agents.IndexOf(agent));
+        agents.Remove(agent);
     }
 
     public void AddAgent(User u) {

@@ -382,12 +382,12 @@ public class Player : NetworkBehaviour
         try
         {
             string[] sArr = s.Split(' ');
-            string user = sArr[1];
+            string username = sArr[1];
             int rm = int.Parse(sArr[2]);
 
-            Debug.Log(string.Format("Attempting to send {0} to room {1}", user, rm));
+            Debug.Log(string.Format("Attempting to send {0} to room {1}", username, rm));
 
-            GameStateInterface.instance.MoveUser(user, rm);
+            GameStateInterface.instance.MoveUser(username, rm);
         }
         catch
         {
@@ -444,9 +444,9 @@ public class Player : NetworkBehaviour
             return;
         }
         
-        string title = s.Substring(s.IndexOf(' ')).Trim();
-        GameStateInterface.instance.LoadIFrame(title);
-        Debug.Log("Loaded Iframe: " + title);
+        string url = s.Substring(s.IndexOf(' ')).Trim();
+        GameStateInterface.instance.LoadIFrame(url);
+        Debug.Log("Loaded Iframe: " + url);
         
     }
 
