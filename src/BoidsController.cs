@@ -219,7 +219,7 @@ public class BoidsController : MonoBehaviour {
             return Vector2.zero;
         }
         // Steers toward the mean velocity of those neighbours.
-        return ((alignmentForce / (float)numAgents) - r.velocity) * settings.alignmentRate;
+        return ((alignmentForce / numAgents) - r.velocity) * settings.alignmentRate;
     }
 
     // get a vector2 point in the direction from the rotation / Z roation angle

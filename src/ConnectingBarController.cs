@@ -175,11 +175,11 @@ public class ConnectingBarController : MonoBehaviour
     {
         if (connected)
         {
-            statusText.text = string.Format("Reconnected Successsfully!");
+            statusText.text = "Reconnected Successsfully!";
         }
         else if (IsConnectingToServer())
         {
-            statusText.text = string.Format("Reconnecting...");
+            statusText.text = "Reconnecting...";
         }
         else if(timeToReconnect != null) {
             // Shows the remaining fraction of secondsBetweenConnectionAttempts, rounded up. With

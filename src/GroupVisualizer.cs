@@ -186,10 +186,10 @@ public class GroupVisualizer : MonoBehaviour {
         // Adding PI/2 turns the offset 90 degrees counterclockwise, giving a tangential push that
         // orbits the target. Strength grows with the square root of the distance: distance 16 and
         // rate 2 give 8.
-        double angle = Mathf.Atan2(direction[1], direction[0]);
+        float angle = Mathf.Atan2(direction[1], direction[0]);
         return Mathf.Sqrt(direction.magnitude) * settings.rotationRate * new Vector2(
-            Mathf.Cos((float)angle + Mathf.PI / 2),
-            Mathf.Sin((float)angle + Mathf.PI / 2));
+            Mathf.Cos(angle + Mathf.PI / 2),
+            Mathf.Sin(angle + Mathf.PI / 2));
     }
 
     Vector2 CalcAvoidForce(Rigidbody2D r) {
