@@ -19,9 +19,8 @@ public class Messager : MonoBehaviour {
         UserLoginMessage msg = new UserLoginMessage() {
             user = u
         };
-        // Channel 0 is Mirror's reliable channel, so the message arrives in order and is not
-        // dropped.
-        NetworkClient.Send(msg, 0);
+        // The reliable channel, so the message arrives in order and is not dropped.
+        NetworkClient.Send(msg, Channels.Reliable);
         Debug.Log($"UserLogin sent: {msg}");
     }
 
@@ -36,7 +35,7 @@ public class Messager : MonoBehaviour {
             user = u,
             chatEntry = c
         };
-        NetworkClient.Send(msg, 0);
+        NetworkClient.Send(msg, Channels.Reliable);
         Debug.Log($"Chat Message sent: {msg}");
     }
 }

@@ -170,6 +170,11 @@ namespace Mirror
         }
     }
 
+    public static class Channels
+    {
+        public const int Reliable = 0;
+    }
+
     public static class NetworkClient
     {
         public static bool isConnected { get; internal set; }
